@@ -27,7 +27,10 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
 			// Initiate XMLHandling 
 			try
 			{
-				xDoc.Load(XMLpath);
+				XmlReaderSettings settings = new XmlReaderSettings();
+				settings.IgnoreComments = true; // Comments are no part of the description
+				settings.DtdProcessing = DtdProcessing.Parse; // A description file may hold a DTD
+				using (XmlReader reader = XmlReader.Create(XMLpath, settings)) xDoc.Load(reader);
 			}
 			catch (Exception e)
 			{
@@ -159,6 +162,8 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
                                         // Get Signal contents
                                         Channel toolSignal = new Channel();
                                         LocalSignal signal = new LocalSignal();
+                                        force = ""; // Force address and bit are given for each signal
+                                        forceBit = "";
 
                                         // Get Signal info in signal object
                                         foreach (XmlNode node in xmlSignal.ChildNodes)

@@ -20,7 +20,9 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher.Tests
 	<IED type=""REX521_1""><Function>AIM</Function></IED>
 	<IED type=""REF542""><Function>AIM</Function></IED>
 	<Module name=""1.AIM"" type=""Analog input"" slot=""1"">
+		<!-- Comments are passed over -->
 		<Channel name=""Current"" type=""Analog"">
+			<!-- Phase current -->
 			<Signal name=""IL1"">
 				<ConfigReference>AIM.IL1</ConfigReference>
 				<NumberOfDigits />
@@ -39,9 +41,19 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher.Tests
 				<ForceAddress>40001</ForceAddress>
 				<ForceBit>3</ForceBit>
 				<States>
+					<!-- Off, then on -->
 					<State value=""0"" desc=""Off"" />
 					<State value=""1"" desc=""On"" activateLed=""true"">Red</State>
 				</States>
+			</Signal>
+			<Signal name=""START"">
+				<ConfigReference>PTOC.START</ConfigReference>
+				<ForcingPossible>true</ForcingPossible>
+			</Signal>
+			<Signal name=""BLOCK"">
+				<ConfigReference>PTOC.BLOCK</ConfigReference>
+				<ForcingPossible>true</ForcingPossible>
+				<ForceAddress>40002</ForceAddress>
 			</Signal>
 		</Channel>
 	</Module>
@@ -116,7 +128,7 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher.Tests
 
 			// The Earth channel's refFB is not a valid name; each signal is its own channel
 			Channel[] channels = modules[0].Channels;
-			Assert.Equal(new string[] { "Current", "Trip" }, Array.ConvertAll(channels, c => c.Name));
+			Assert.Equal(new string[] { "Current", "Trip", "Trip", "Trip" }, Array.ConvertAll(channels, c => c.Name));
 			Assert.Equal(ChannelType.Analog, channels[0].Type);
 			Assert.Equal(ChannelType.Binary, channels[1].Type);
 			Assert.Same(modules[0], channels[0].Parent);
@@ -148,8 +160,10 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher.Tests
 		{
 			Hashtable forceHash = new Hashtable();
 			Load().GetModules("REX521_1", new ArrayList(new string[] { "PTOC" }), ref forceHash);
-			Assert.Single(forceHash);
+			// Neither the address nor the bit of one signal goes to the next: PTOC.START has no address, PTOC.BLOCK no bit
+			Assert.Equal(2, forceHash.Count);
 			Assert.Equal("40001:3", forceHash["PTOC.TRIP"]);
+			Assert.Equal("40002:", forceHash["PTOC.BLOCK"]);
 
 			forceHash = new Hashtable();
 			Load().GetModules("REF542", new ArrayList(new string[] { "PTOC" }), ref forceHash);
