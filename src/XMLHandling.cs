@@ -160,7 +160,7 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
                                     if (xmlSignal.Name == "Signal")
                                     {
                                         // Get Signal contents
-                                        Channel toolSignal = new Channel();
+                                        Channel toolChannel = new Channel();
                                         LocalSignal signal = new LocalSignal();
                                         force = ""; // Force address and bit are given for each signal
                                         forceBit = "";
@@ -282,7 +282,7 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
                                             new PCMToolException(resourceManager.GetString("invalidXMLFile") + " " + resourceManager.GetString("signalValueNotDefined")); //"Invalid XML file. Signal value not defined"
                                         }
 
-                                        signal.Parent = toolSignal;
+                                        signal.Parent = toolChannel;
                                         toolSignals[toolSignalNumber] = signal; // Add signal to signals array
                                         if (signal.IsForcingPossible && iedType.StartsWith("REX521"))
                                         {
@@ -299,8 +299,8 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
                                         // After all information is gathered save channel info 
                                         try
                                         {
-                                            toolSignal.Name = xmlChannel.Attributes["name"].Value;
-                                            toolSignal.Type = (ChannelType)System.Enum.Parse(typeof(DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces.ChannelType), xmlChannel.Attributes["type"].Value, true);
+                                            toolChannel.Name = xmlChannel.Attributes["name"].Value;
+                                            toolChannel.Type = (ChannelType)System.Enum.Parse(typeof(DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces.ChannelType), xmlChannel.Attributes["type"].Value, true);
                                         }
                                         catch
                                         {
@@ -308,9 +308,9 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
                                         }
 
                                         // Add signal array to Channel array
-                                        toolSignal.Signals = new Signal[] { signal };
-                                        toolSignal.Parent = modulesArray[toolModuleNumber];
-                                        toolChannels[toolChannelNumber] = toolSignal;
+                                        toolChannel.Signals = new Signal[] { signal };
+                                        toolChannel.Parent = modulesArray[toolModuleNumber];
+                                        toolChannels[toolChannelNumber] = toolChannel;
                                         toolChannelNumber++;
                                     }
                                     else
