@@ -300,7 +300,7 @@ namespace DRAVEVIO.FI.SignalMonitoringDispatcher
                                         try
                                         {
                                             toolChannel.Name = xmlChannel.Attributes["name"].Value;
-                                            toolChannel.Type = (ChannelType)System.Enum.Parse(typeof(DRAVEVIO.PCM.PCMInterfaces.Tools.MonitoringInterfaces.ChannelType), xmlChannel.Attributes["type"].Value, true);
+                                            toolChannel.Type = (ChannelType)Enum.Parse(typeof(ChannelType), xmlChannel.Attributes["type"].Value, true);
                                         }
                                         catch
                                         {
